@@ -1,0 +1,47 @@
+using System;
+using System.Management;
+using System.Linq;
+
+namespace ObdaRel
+{
+    public class CommonUtilities
+    {
+        /// <summary>
+        /// Fetches the OS Build Number to the Page using the Managemnet Object Search
+        /// </summary>
+        /// <returns>The Build number returns in UInt64</returns>
+        public static ulong getOSBuildNumber()
+        {
+            ManagementObjectSearcher searcher = new ManagementObjectSearcher
+                            ("SELECT * FROM Win32_OperatingSystem");
+            return Convert.ToUInt64(searcher.Get().Cast<System.Management.ManagementObject>().FirstOrDefault().Properties["BuildNumber"].Value.ToString());
+        }
+
+        /// <summary>
+        /// Provides the Help Screen
+        /// </summary>
+        /// <returns>Help Screen Command to the Users</returns>
+        public static string getHelpMessage()
+        {
+            string helpMsg = "\nImproper command line parameters Usage\n\n" +
+            "Usage: ObdaRel.exe /s /log=logfilepath baseosbuildnumber\n\n" +
+            "logfilepath:          Path where the log file is to be saved\n" +
+            "baseosbuildnumber:    value can be retrieved from mup.xml\n\n" +
+            "Ex:    ObdaRel.exe /s /log=C:\\Sample\\DUPLogDir 16299\n";
+            return helpMsg;
+        }
+        
+        public static bool isFilePresent(String infPath)
+        {
+            if (infPath == null || infPath.Length == 0)
+            {
+                return false;
+            }
+            if (!System.IO.File.Exists(infPath))
+            {
+                return false;
+            }
+            return true;
+        }
+    }
+}
