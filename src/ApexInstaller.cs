@@ -465,6 +465,12 @@ namespace ObdaRel
             return (int)AppxInstallStatus.Error;
         }
 
+        public int PreInstall(string installName, string cmdLineParas, out bool rebootFlag)
+        {
+            rebootFlag = false;
+            return -1;
+        }
+
         public int Uninstall(string installName, string cmdLineParas)
         {
             return -1;
