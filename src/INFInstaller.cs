@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 
@@ -117,7 +118,7 @@ namespace ObdaRel
             rebootFlag = false;
             foreach (var infFile in infFiles)
             {
-                var fullPath = extDir + "\\" + infFile;
+                var fullPath = Path.Combine(extDir, infFile);
                 bool infReboot = false;
 
                 var retCode = mupInstaller.Install("", fullPath, out infReboot);
@@ -143,7 +144,7 @@ namespace ObdaRel
         {
             foreach (var infFile in infFiles)
             {
-                var fullPath = extDir + "\\" + infFile;
+                var fullPath = Path.Combine(extDir, infFile);
 
                 var retCode = mupInstaller.Uninstall("", fullPath);
                 if (retCode != 0)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace ObdaRel
@@ -26,6 +27,41 @@ namespace ObdaRel
             }
             new FileLogger(Path.Combine(logPath, "ObdaRel.log"));
             FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] ObdaRel started: " + string.Join(" ", args));
+
+            string extDir = Directory.GetCurrentDirectory();
+            MUPDefinition mupDef = new MUPXMLSerializer().MupXmlDeSerializer(Path.Combine(extDir, "mup.xml"));
+            ContentNodeProcessor contentNodeProcessor = new ContentNodeProcessor();
+            ulong appBuildNumber = contentNodeProcessor.FindApplicableDGBuildNumber(CommonUtilities.getOSBuildNumber(), contentNodeProcessor.FindAllDGBuildNumbers(mupDef, selectedBuildNumber));
+            if (appBuildNumber == 0)
+            {
+                FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] No device group in mup.xml applies to this system. Exiting...");
+                return 1;
+            }
+            FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Applicable device group build number: " + appBuildNumber.ToString());
+
+            bool rebootFlag = false;
+            if (!appxOnly)
+            {
+                IMUPInstaller infInstaller = InstallerCreatorFactory.createInstallerInstance("inf");
+                Dictionary<string, List<string>> infFilesDict = contentNodeProcessor.SelectINFFiles(appBuildNumber, mupDef);
+                bool dirFlagValue = false;
+                bool infsInstalled = contentNodeProcessor.getInfDirInstallFlag(mupDef, ref dirFlagValue) && dirFlagValue
+                    ? INFInstaller.preInstallAllINFFiles(infInstaller, extDir, infFilesDict, out rebootFlag)
+                    : INFInstaller.installAllINFFiles(infInstaller, extDir, infFilesDict, out rebootFlag);
+                if (!infsInstalled)
+                {
+                    FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] INF installation failed. Rolling back the installed INFs...");
+                    INFInstaller.UninstallFailedINFs(infInstaller, extDir);
+                    return 1;
+                }
+                FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] INF installation completed.");
+            }
+
+            if (rebootFlag)
+            {
+                FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Reboot required");
+                Console.WriteLine("Reboot required");
+            }
             return 0;
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 // The program keeps static state (the log path, the installed INF list, the staging delay, Globals).
@@ -25,6 +26,25 @@ namespace ObdaRel.Tests
             CopyFolder(Path.Combine(RepoDir, packageName), Dir);
             Directory.SetCurrentDirectory(Dir);
             SetWmi("19045", string.Empty);
+            Directory.CreateDirectory(DriverStore);
+            foreach (string file in Directory.GetFiles(DriverStore))
+            {
+                File.Delete(file);
+            }
+            INFInstaller.getinstalledINFs().Clear();
+        }
+
+        public static string DriverStore
+        {
+            get { return Environment.GetEnvironmentVariable("DRIVER_STORE"); }
+        }
+
+        /// <summary>
+        /// The file names of the INFs in the newdev.dll stand-in's store.
+        /// </summary>
+        public static string[] StoredINFs
+        {
+            get { return Directory.GetFiles(DriverStore).Select(Path.GetFileName).OrderBy(name => name).ToArray(); }
         }
 
         public string Log
