@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Management.Automation;
 using System.Collections.ObjectModel;
 
@@ -307,13 +308,13 @@ namespace ObdaRel
             //MainAppxPackage
             if (appxFilesDict.ContainsKey("appx"))
             {
-                string mainAppxPath = extDir + "\\" + appxFilesDict["appx"];
+                string mainAppxPath = Path.Combine(extDir, appxFilesDict["appx"]);
                 cmdParas.Add("MainAppxPackage", mainAppxPath);
             }
             //Appx license file in MUP
             if (appxFilesDict.ContainsKey("license"))
             {
-                string licensepath = extDir + "\\" + appxFilesDict["license"];
+                string licensepath = Path.Combine(extDir, appxFilesDict["license"]);
                 cmdParas.Add("AppxLicense", licensepath);
             }
             //Dependency packages available in MUP
@@ -352,13 +353,13 @@ namespace ObdaRel
             {
                 commandLineString += " -DependencyAppx ";
                 string dependencyAppx = cmdParas["DependencyAppxPackage"];
-                // Each dependency gets extDir added and a trailing comma. For example,
-                // "a.appx,b.appx" with extDir C:\x gives "C:\x\a.appx,C:\x\b.appx,", and the last
-                // comma is trimmed below.
+                // Each dependency is joined to extDir and gets a trailing comma. For example,
+                // "a.appx,b.appx" with extDir /x gives "/x/a.appx,/x/b.appx," (C:\x\a.appx on
+                // Windows), and the last comma is trimmed below.
                 string[] dependencyPackages = dependencyAppx.Split(',');
                 foreach (string dependency in dependencyPackages)
                 {
-                    string dependencypath = extDir + "\\" + dependency + ",";
+                    string dependencypath = Path.Combine(extDir, dependency) + ",";
                     commandLineString += dependencypath;
                 }
             }

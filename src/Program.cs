@@ -40,9 +40,10 @@ namespace ObdaRel
             FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Applicable device group build number: " + appBuildNumber.ToString());
 
             bool rebootFlag = false;
+            IMUPInstaller infInstaller = null;
             if (!appxOnly)
             {
-                IMUPInstaller infInstaller = InstallerCreatorFactory.createInstallerInstance("inf");
+                infInstaller = InstallerCreatorFactory.createInstallerInstance("inf");
                 Dictionary<string, List<string>> infFilesDict = contentNodeProcessor.SelectINFFiles(appBuildNumber, mupDef);
                 bool dirFlagValue = false;
                 bool infsInstalled = contentNodeProcessor.getInfDirInstallFlag(mupDef, ref dirFlagValue) && dirFlagValue
@@ -55,6 +56,28 @@ namespace ObdaRel
                     return 1;
                 }
                 FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] INF installation completed.");
+            }
+
+            Dictionary<string, string> appxFilesDict = contentNodeProcessor.SelectAppxFiles(appBuildNumber, mupDef);
+            if (appxFilesDict.ContainsKey("appx"))
+            {
+                appxFilesDict["AppxName"] = contentNodeProcessor.getAppxName(appBuildNumber, mupDef);
+                IMUPInstaller appxInstaller = InstallerCreatorFactory.createInstallerInstance("appx");
+                Dictionary<int, string> appxRetCodes = appxInstaller.getInstallerReturnCodes(mupDef);
+                bool appxReboot = false;
+                int appxRetCode = appxInstaller.Install(appxFilesDict["AppxName"], appxInstaller.FormCmdLineParas(extDir, appxFilesDict), out appxReboot);
+                FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Appx install status: " + appxInstaller.getInstallStatus(appxRetCode, appxRetCodes));
+                rebootFlag = rebootFlag || appxReboot;
+                if (appxRetCode != 0)
+                {
+                    ApexInstaller.UninstallFailedAppx(appxInstaller, extDir, appxFilesDict, appxRetCodes);
+                    if (!appxOnly)
+                    {
+                        FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Rolling back the installed INFs...");
+                        INFInstaller.UninstallFailedINFs(infInstaller, extDir);
+                    }
+                    return 1;
+                }
             }
 
             if (rebootFlag)

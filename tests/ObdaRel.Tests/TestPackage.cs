@@ -32,6 +32,8 @@ namespace ObdaRel.Tests
                 File.Delete(file);
             }
             INFInstaller.getinstalledINFs().Clear();
+            Environment.SetEnvironmentVariable("APPX_STORE", Path.Combine(root, "appx"));
+            Environment.SetEnvironmentVariable("PSModulePath", Path.Combine(RepoDir, "stubs"));
         }
 
         public static string DriverStore

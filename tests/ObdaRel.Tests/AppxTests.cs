@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Management.Automation;
+using Xunit;
+
+namespace ObdaRel.Tests
+{
+    public class AppxTests
+    {
+        private static string[] ProvisionedPackages()
+        {
+            using (PowerShell powerShell = PowerShell.Create())
+            {
+                powerShell.AddScript("Get-AppProvisionedPackage -Online");
+                return powerShell.Invoke().Select(package => package.Properties["PackageName"].Value.ToString()).ToArray();
+            }
+        }
+
+        [Fact]
+        public void AppIsProvisionedAfterTheDriversAndASecondRunReplacesIt()
+        {
+            TestPackage package = new TestPackage();
+
+            Assert.Equal(0, package.Run());
+            Assert.Equal(new string[] { "base.inf", "ext.inf" }, TestPackage.StoredINFs);
+            Assert.Equal(new string[] { "Contoso.AudioConsole_1.0.0.0_x64" }, ProvisionedPackages());
+
+            Assert.Equal(0, package.Run());
+            Assert.Contains("Appx-Package De-Provisioned Successfully.", package.Log);
+            Assert.Equal(new string[] { "Contoso.AudioConsole_1.0.0.0_x64" }, ProvisionedPackages());
+        }
+
+        [Fact]
+        public void AppxOnlyLeavesTheDriverStoreAlone()
+        {
+            TestPackage package = new TestPackage();
+
+            Assert.Equal(0, package.Run("/appxonly"));
+            Assert.Empty(TestPackage.StoredINFs);
+            Assert.Equal(new string[] { "Contoso.AudioConsole_1.0.0.0_x64" }, ProvisionedPackages());
+        }
+
+        [Fact]
+        public void AppWithoutLicenceOrDependencyIsProvisionedWithSkipLicense()
+        {
+            TestPackage package = new TestPackage();
+            string mupPath = Path.Combine(package.Dir, "mup.xml");
+            string[] lines = File.ReadAllLines(mupPath).Where(line => !line.Contains("appxtype=\"license\"") && !line.Contains("appxtype=\"dependency\"")).ToArray();
+            File.WriteAllLines(mupPath, lines);
+
+            Assert.Equal(0, package.Run("/appxonly"));
+            Assert.Contains("-SkipLicense", package.Log);
+            Assert.Equal(new string[] { "Contoso.AudioConsole_1.0.0.0_x64" }, ProvisionedPackages());
+        }
+
+        [Fact]
+        public void MissingDependencyFailsAndRollsTheDriversBack()
+        {
+            TestPackage package = new TestPackage();
+            File.Delete(Path.Combine(package.Dir, "dep.appx"));
+
+            Assert.Equal(1, package.Run());
+            Assert.Empty(TestPackage.StoredINFs);
+            Assert.Empty(ProvisionedPackages());
+            Assert.Contains("ext.inf is uninstalled successfully", package.Log);
+        }
+    }
+}
