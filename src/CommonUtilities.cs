@@ -18,6 +18,24 @@ namespace ObdaRel
         }
 
         /// <summary>
+        /// Fetches the system's firmware GUID from the Firmware PnP entity, whose DeviceID has the form UEFI\RES_{guid}\0
+        /// </summary>
+        /// <returns>The GUID, or an empty string when the system has no firmware entity</returns>
+        public static string getBIOSGUID()
+        {
+            ManagementObjectSearcher searcher = new ManagementObjectSearcher
+                            ("SELECT * FROM Win32_PnPEntity");
+            System.Management.ManagementObject firmware = searcher.Get().Cast<System.Management.ManagementObject>().FirstOrDefault(entity => "Firmware".Equals(entity.Properties["PNPClass"].Value));
+            if (firmware == null)
+            {
+                return string.Empty;
+            }
+            string deviceID = firmware.Properties["DeviceID"].Value.ToString();
+            int guidStart = deviceID.IndexOf('{') + 1;
+            return deviceID.Substring(guidStart, deviceID.IndexOf('}') - guidStart);
+        }
+
+        /// <summary>
         /// Provides the Help Screen
         /// </summary>
         /// <returns>Help Screen Command to the Users</returns>

@@ -265,7 +265,7 @@ namespace ObdaRel
                                 {
                                     if ( device.componentID != 159)
                                     {
-                                        FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] " + "Ignoring INF having GUID = " + device.Generic.ToString() + " as it is not a BIOS component");
+                                        FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] " + "Ignoring INF having GUID = " + string.Join(", ", device.Generic) + " as it is not a BIOS component");
                                         continue;
                                     }
 

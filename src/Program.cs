@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace ObdaRel
 {
@@ -31,6 +32,8 @@ namespace ObdaRel
             string extDir = Directory.GetCurrentDirectory();
             MUPDefinition mupDef = new MUPXMLSerializer().MupXmlDeSerializer(Path.Combine(extDir, "mup.xml"));
             ContentNodeProcessor contentNodeProcessor = new ContentNodeProcessor();
+            Globals.isBIOSDup = mupDef.packageinformation.content.SelectMany(content => content.Items).SelectMany(deviceGroup => deviceGroup.Device).Any(device => device.componentID == 159);
+            Globals.biosGUID = CommonUtilities.getBIOSGUID();
             ulong appBuildNumber = contentNodeProcessor.FindApplicableDGBuildNumber(CommonUtilities.getOSBuildNumber(), contentNodeProcessor.FindAllDGBuildNumbers(mupDef, selectedBuildNumber));
             if (appBuildNumber == 0)
             {
