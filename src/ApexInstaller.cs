@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Management.Automation;
 using System.Collections.ObjectModel;
+using System.Text.RegularExpressions;
 
 namespace ObdaRel
 {
@@ -91,13 +93,15 @@ namespace ObdaRel
 
                         if (!string.IsNullOrEmpty(appxFullName))
                         {
-                            // The listing script has to be cleared first, or it would run again
-                            // together with the remove command on this same instance.
+                            // The listing script and its errors have to be cleared first, or it would
+                            // run again together with the remove command on this same instance, and
+                            // its errors would count against the remove.
                             powerShellInstance.Commands.Clear();
+                            powerShellInstance.Streams.Error.Clear();
                             powerShellInstance.AddCommand("Remove-AppxProvisionedPackage").AddParameter("Online").AddParameter("PackageName", appxFullName);
                             powerShellInstance.Invoke();
                             FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "]  PowerShell Command to De-Provision Appx-Package: Remove-AppxProvisionedPackage -Online -PackageName" + appxFullName);
-                            if (powerShellInstance.InvocationStateInfo.State == PSInvocationState.Completed)
+                            if (powerShellInstance.InvocationStateInfo.State == PSInvocationState.Completed && !powerShellInstance.HadErrors)
                             {
                                 FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Appx-Package De-Provisioned Successfully.");
 
@@ -151,9 +155,9 @@ namespace ObdaRel
                     powerShellInstance.AddCommand("Add-AppxProvisionedPackage").AddParameter("Online").AddParameter("PackagePath", appxPath).AddParameter("DependencyPackagePath", dependencyPackagePath.Split(',')).AddParameter("LicensePath", licensePath);
                     powerShellInstance.Invoke();
                     FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] PowerShell Command to Install/Provision Appx-Package: Add-AppxProvisionedPackage -Online -PackagePath " + appxPath + " -DependencyPackagePath " + dependencyPackagePath + " -LicensePath " + licensePath);
-                    // Success is judged only by the pipeline state Completed. Errors the cmdlet
-                    // writes without ending the pipeline are not checked.
-                    if (powerShellInstance.InvocationStateInfo.State == PSInvocationState.Completed)
+                    // Success needs the pipeline state Completed and no error written by the cmdlet,
+                    // as it writes some failures without ending the pipeline.
+                    if (powerShellInstance.InvocationStateInfo.State == PSInvocationState.Completed && !powerShellInstance.HadErrors)
                     {
                         FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Appx-Package Installed Successfully.");
                         return (int)AppxInstallStatus.Success;
@@ -191,7 +195,7 @@ namespace ObdaRel
                     powerShellInstance.AddCommand("Add-AppxProvisionedPackage").AddParameter("Online").AddParameter("PackagePath", appxPath).AddParameter("DependencyPackagePath", dependencyPackagePath.Split(','));
                     powerShellInstance.Invoke();
                     FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] PowerShell Command to Install/Provision Appx-Package: Add-AppxProvisionedPackage -Online -PackagePath " + appxPath + " -DependencyPackagePath " + dependencyPackagePath);
-                    if (powerShellInstance.InvocationStateInfo.State == PSInvocationState.Completed)
+                    if (powerShellInstance.InvocationStateInfo.State == PSInvocationState.Completed && !powerShellInstance.HadErrors)
                     {
                         FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Appx-Package Installed Successfully." + dependencyPackagePath);
                         return (int)AppxInstallStatus.Success;
@@ -229,7 +233,7 @@ namespace ObdaRel
                     powerShellInstance.AddCommand("Add-AppxProvisionedPackage").AddParameter("Online").AddParameter("PackagePath", appxPath).AddParameter("LicensePath", licensePath);
                     powerShellInstance.Invoke();
                     FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] PowerShell Command to Install/Provision Appx-Package: Add-AppxProvisionedPackage -Online -PackagePath " + appxPath + " -LicensePath " + licensePath);
-                    if (powerShellInstance.InvocationStateInfo.State == System.Management.Automation.PSInvocationState.Completed)
+                    if (powerShellInstance.InvocationStateInfo.State == System.Management.Automation.PSInvocationState.Completed && !powerShellInstance.HadErrors)
                     {
                         FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Appx-Package Installed Successfully." + licensePath);
                         return (int)AppxInstallStatus.Success;
@@ -267,7 +271,7 @@ namespace ObdaRel
                     powerShellInstance.AddCommand("Add-AppxProvisionedPackage").AddParameter("Online").AddParameter("PackagePath", appxPath).AddParameter("SkipLicense");
                     powerShellInstance.Invoke();
                     FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] PowerShell Command to Install/Provision Appx-Package: Add-AppxProvisionedPackage -Online -PackagePath " + appxPath + "-SkipLicense");
-                    if (powerShellInstance.InvocationStateInfo.State == System.Management.Automation.PSInvocationState.Completed)
+                    if (powerShellInstance.InvocationStateInfo.State == System.Management.Automation.PSInvocationState.Completed && !powerShellInstance.HadErrors)
                     {
                         FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Appx-Package Installed Successfully." + appxPath);
                         return (int)AppxInstallStatus.Success;
@@ -331,35 +335,34 @@ namespace ObdaRel
             if (cmdParas.ContainsKey("AppxName"))
             {
                 // The switch names here must match the keys ParseCmdLineArgs looks up in Install.
-                // The parser splits on spaces, so a name or path containing a space breaks the
-                // value.
+                // Each value is quoted, so that a name or path containing a space stays one value.
                 commandLineString += "-AppName ";
-                commandLineString += cmdParas["AppxName"];
+                commandLineString += "\"" + cmdParas["AppxName"] + "\"";
             }
             //Add appx path
             if (cmdParas.ContainsKey("MainAppxPackage"))
             {
                 commandLineString += " -MainAppx ";
-                commandLineString += cmdParas["MainAppxPackage"];
+                commandLineString += "\"" + cmdParas["MainAppxPackage"] + "\"";
             }
             //Add Appx license path 
             if (cmdParas.ContainsKey("AppxLicense"))
             {
                 commandLineString += " -AppxLicense ";
-                commandLineString += cmdParas["AppxLicense"];
+                commandLineString += "\"" + cmdParas["AppxLicense"] + "\"";
             }
             //Add dependency Appx package path 
             if (cmdParas.ContainsKey("DependencyAppxPackage"))
             {
                 commandLineString += " -DependencyAppx ";
                 string dependencyAppx = cmdParas["DependencyAppxPackage"];
-                // Each dependency is joined to extDir and gets a trailing comma. For example,
-                // "a.appx,b.appx" with extDir /x gives "/x/a.appx,/x/b.appx," (C:\x\a.appx on
-                // Windows), and the last comma is trimmed below.
+                // Each dependency is joined to extDir, quoted, and gets a trailing comma. For
+                // example, "a.appx,b.appx" with extDir /x gives "/x/a.appx","/x/b.appx", (C:\x\a.appx
+                // on Windows), and the last comma is trimmed below.
                 string[] dependencyPackages = dependencyAppx.Split(',');
                 foreach (string dependency in dependencyPackages)
                 {
-                    string dependencypath = Path.Combine(extDir, dependency) + ",";
+                    string dependencypath = "\"" + Path.Combine(extDir, dependency) + "\",";
                     commandLineString += dependencypath;
                 }
             }
@@ -494,13 +497,14 @@ namespace ObdaRel
         }
 
         /// <summary>
-        /// Reads "-Key value" pairs. A switch followed by another switch, or at the end, is
-        /// dropped. A repeated key keeps its last value.
+        /// Reads "-Key value" pairs, where a quoted part of a value may hold spaces and the quotes are
+        /// dropped. A switch followed by another switch, or at the end, is dropped. A repeated key
+        /// keeps its last value.
         /// </summary>
         private Dictionary<string, string> ParseCmdLineArgs(string cmdLine)
         {
             Dictionary<string, string> args = new Dictionary<string, string>();
-            string[] tokens = cmdLine.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] tokens = Regex.Matches(cmdLine, "(?:\"[^\"]*\"|\\S)+").Select(match => match.Value.Replace("\"", "")).ToArray();
 
             for (int i = 0; i < tokens.Length; i++)
             {

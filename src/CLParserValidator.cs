@@ -37,8 +37,11 @@ namespace ObdaRel
             }
             else
             {
-                // A non-numeric third argument throws FormatException instead of returning false.
-                selectedBuildNumber = long.Parse(cmdArgs[2]);
+                if (!long.TryParse(cmdArgs[2], out selectedBuildNumber))
+                {
+                    Console.WriteLine("Invalid command line parameter. The base OS build number provided is invalid.");
+                    return false;
+                }
                 if (!IsBaseOSBuildNumberValid(selectedBuildNumber))
                 {
                     return false;
@@ -90,7 +93,7 @@ namespace ObdaRel
             {
                 // A build number is accepted only if a dchSupport content entry declares it and
                 // the running OS build is at least that number.
-                if (content.dchSupport == true && long.Parse(content.baseOSBuildNumber) == selectedBuildNumber && systemBuildNumber >= (ulong)selectedBuildNumber)
+                if (content.dchSupport == true && content.baseOSBuildNumber != null && long.Parse(content.baseOSBuildNumber) == selectedBuildNumber && systemBuildNumber >= (ulong)selectedBuildNumber)
                 {
                     bNumberValid = true;
                     break;

@@ -25,7 +25,7 @@ namespace ObdaRel
 
             foreach (T_Content content in mupDef.packageinformation.content)
             {
-                if (content.dchSupport == true && Int64.Parse(content.baseOSBuildNumber) == selectedBuildNumber)
+                if (content.dchSupport == true && content.baseOSBuildNumber != null && Int64.Parse(content.baseOSBuildNumber) == selectedBuildNumber)
                 {
                     foreach (T_ContentDeviceGroup deviceGroup in content.Items)
                     {

@@ -22,6 +22,11 @@ function Add-AppxProvisionedPackage {
         throw 'A licence is required: give -LicensePath or -SkipLicense.'
     }
     $identity = Get-AppxIdentity $PackagePath
+    if (-not $identity) {
+        # A bad package is a non-terminating error: the pipeline still completes.
+        Write-Error "$PackagePath holds no AppxManifest.xml." -ErrorAction Continue
+        return
+    }
     $packageName = $identity.Name + '_' + $identity.Version + '_' + $identity.ProcessorArchitecture
     Set-Content -LiteralPath (Join-Path (Get-AppxStore) $packageName) -Value @("LicensePath=$LicensePath", ('DependencyPackagePath=' + ($DependencyPackagePath -join ',')))
 }
@@ -47,7 +52,7 @@ function Get-AppxIdentity([string]$packagePath) {
     try {
         $entry = $zip.GetEntry('AppxManifest.xml')
         if (-not $entry) {
-            throw "$packagePath holds no AppxManifest.xml."
+            return
         }
         $reader = New-Object System.IO.StreamReader($entry.Open())
         try { ([xml]$reader.ReadToEnd()).Package.Identity } finally { $reader.Dispose() }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Management.Automation;
 using Xunit;
@@ -64,6 +65,33 @@ namespace ObdaRel.Tests
             Assert.Empty(TestPackage.StoredINFs);
             Assert.Empty(ProvisionedPackages());
             Assert.Contains("ext.inf is uninstalled successfully", package.Log);
+        }
+
+        [Fact]
+        public void BadPackageReportedWithoutEndingThePipelineFails()
+        {
+            TestPackage package = new TestPackage();
+            string appPath = Path.Combine(package.Dir, "app.appx");
+            File.Delete(appPath);
+            using (ZipArchive app = ZipFile.Open(appPath, ZipArchiveMode.Create))
+            {
+                app.CreateEntry("readme.txt");
+            }
+
+            Assert.Equal(1, package.Run("/appxonly"));
+            Assert.Empty(ProvisionedPackages());
+        }
+
+        [Fact]
+        public void PackageInAFolderWithASpaceIsProvisioned()
+        {
+            TestPackage package = new TestPackage();
+            string spacedDir = Path.Combine(package.Dir, "..", "my package");
+            TestPackage.CopyFolder(package.Dir, spacedDir);
+            Directory.SetCurrentDirectory(spacedDir);
+
+            Assert.Equal(0, package.Run("/appxonly"));
+            Assert.Equal(new string[] { "Contoso.AudioConsole_1.0.0.0_x64" }, ProvisionedPackages());
         }
     }
 }

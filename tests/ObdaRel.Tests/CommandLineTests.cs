@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Xunit;
 
 namespace ObdaRel.Tests
@@ -40,6 +41,16 @@ namespace ObdaRel.Tests
 
             Assert.Equal(1, Program.Main(new string[] { "/s" }));
             Assert.Equal(2, Program.Main(new string[] { "/s", "/log=/nonexistent/ObdaRel", "16299" }));
+        }
+
+        [Fact]
+        public void ContentWithoutBaseOSBuildNumberIsPassedOver()
+        {
+            TestPackage package = new TestPackage();
+            string mupPath = Path.Combine(package.Dir, "mup.xml");
+            File.WriteAllText(mupPath, File.ReadAllText(mupPath).Replace("<packageinformation>", "<packageinformation><content dchSupport=\"true\"><DeviceGroup supportedOSBuildNumber=\"15063\"><Device componentID=\"101\"><Image type=\"DRVR\" inftype=\"base\"><file>base/base.inf</file></Image></Device></DeviceGroup></content>"));
+
+            Assert.Equal(0, package.Run("/appxonly"));
         }
     }
 }
