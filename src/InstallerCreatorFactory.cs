@@ -13,7 +13,7 @@ namespace ObdaRel
             IMUPInstaller resultInstance = null;
             if (value.Equals("appx"))
             {
-                resultInstance = new ApexInstaller();
+                resultInstance = new AppxInstaller();
             }
             else if(value.Equals("inf"))
             {

@@ -91,7 +91,7 @@ namespace ObdaRel
                 rebootFlag = rebootFlag || appxReboot;
                 if (appxRetCode != 0)
                 {
-                    ApexInstaller.UninstallFailedAppx(appxInstaller, extDir, appxFilesDict, appxRetCodes);
+                    AppxInstaller.UninstallFailedAppx(appxInstaller, extDir, appxFilesDict, appxRetCodes);
                     if (!appxOnly)
                     {
                         FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Rolling back the installed INFs...");

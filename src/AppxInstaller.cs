@@ -11,7 +11,7 @@ namespace ObdaRel
     /// <summary>
     /// Installs an appx app from an extracted package and returns a status from AppxInstallStatus.
     /// </summary>
-    class ApexInstaller : IMUPInstaller
+    class AppxInstaller : IMUPInstaller
     {
         /// <summary>
         /// Status codes returned by the install and de-provision methods; getInstallerReturnCodes
@@ -485,10 +485,10 @@ namespace ObdaRel
             FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Uninstalling Appx: ");
             int result = (int)AppxInstallStatus.Error;
             // The indexer throws KeyNotFoundException when "AppxName" is absent, and the cast
-            // throws if mupInstaller is not an ApexInstaller.
+            // throws if mupInstaller is not an AppxInstaller.
             if (ValidParameter(appxFilesDict["AppxName"], "Appx-Package Name"))
             {
-                result = ((ApexInstaller)mupInstaller).UnInstallPackage(appxFilesDict["AppxName"]);
+                result = ((AppxInstaller)mupInstaller).UnInstallPackage(appxFilesDict["AppxName"]);
                 FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Appx uninstall return code: " + result.ToString());
                 string uninstallStatus = mupInstaller.getInstallStatus(result, appxRetCodes);
                 FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Appx package uninstall status: " + uninstallStatus);
