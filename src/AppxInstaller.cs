@@ -437,10 +437,10 @@ namespace ObdaRel
                 }
                 if (!string.IsNullOrEmpty(dependencyPackagePath))
                 {
-                    string[] dependecyFiles = dependencyPackagePath.Split(',');
-                    foreach (string dependecyFile in dependecyFiles)
+                    string[] dependencyFiles = dependencyPackagePath.Split(',');
+                    foreach (string dependencyFile in dependencyFiles)
                     {
-                        if (!this.IsFilePresent(dependecyFile))
+                        if (!this.IsFilePresent(dependencyFile))
                         {
                             FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Error Installing Appx-Package. File not present.");
                             return (int)AppxInstallStatus.Error;

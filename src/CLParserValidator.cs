@@ -28,8 +28,8 @@ namespace ObdaRel
             if (cmdArgs[2].Contains("/drivers"))
             {
                 string extractPathMatch = "/drivers=";
-                string exractPath = getPath(cmdArgs[2], extractPathMatch);
-                if (string.IsNullOrEmpty(exractPath))
+                string extractPath = getPath(cmdArgs[2], extractPathMatch);
+                if (string.IsNullOrEmpty(extractPath))
                 {
                     Console.WriteLine("Invalid command line parameter. The drivers extraction path cannot be empty.");
                     return false;
@@ -152,21 +152,21 @@ namespace ObdaRel
         /// <summary>
         /// Removes the String after -Path in the particular switch for eg (-Path C:\sample will become C:\\sample)
         /// </summary>
-        /// <param name="s1">Command Line String Passed on Runtime</param>
-        /// <param name="s2">The String Which has to be matched Eg: (-Path) </param>
+        /// <param name="cmdArg">Command Line String Passed on Runtime</param>
+        /// <param name="pathMatch">The String Which has to be matched Eg: (-Path) </param>
         /// <returns>Returns the String After -Path in the passed String </returns>
-        public static String getPath(String s1, String s2)
+        public static String getPath(String cmdArg, String pathMatch)
         {
-            if (s1 == null || s2 == null)
+            if (cmdArg == null || pathMatch == null)
             {
                 return string.Empty;
             }
 
-            if (s1.Contains(s2))
+            if (cmdArg.Contains(pathMatch))
             {
-                if (s1.IndexOf(s2) >= 0)
+                if (cmdArg.IndexOf(pathMatch) >= 0)
                 {
-                    return s1.Replace(s2, "");
+                    return cmdArg.Replace(pathMatch, "");
                 }
             }
 

@@ -243,7 +243,7 @@ namespace ObdaRel
         /// <param name="mupDef" Parsed MUP definition. </param>
         public Dictionary<string, List<string>> SelectINFFiles(ulong appbuildNumber, MUPDefinition mupDef)
         {
-            Dictionary<string, List<string>> appxFilesDict = new Dictionary<string, List<string>>();
+            Dictionary<string, List<string>> infFilesDict = new Dictionary<string, List<string>>();
             List<string> baseFiles = new List<string>();
             List<string> extensionFiles = new List<string>();
             List<string> componentFiles = new List<string>();
@@ -338,20 +338,20 @@ namespace ObdaRel
                 }
                 else
                 {
-                    appxFilesDict.Add("base", baseFiles);
+                    infFilesDict.Add("base", baseFiles);
                 }
             }
             
             if (extensionFiles.Count > 0)
             {
-                appxFilesDict.Add("extension", extensionFiles);
+                infFilesDict.Add("extension", extensionFiles);
             }
             if (componentFiles.Count > 0)
             {
-                appxFilesDict.Add("component", componentFiles);
+                infFilesDict.Add("component", componentFiles);
             }
 
-            return appxFilesDict;
+            return infFilesDict;
         }
 
         /// <summary>

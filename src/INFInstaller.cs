@@ -237,11 +237,11 @@ namespace ObdaRel
             if (infFilesDict.ContainsKey("base"))
             {
                 infFiles = infFilesDict["base"];
-                bool isSuceess = installINFFiles(mupInstaller, extDir, infFiles, out infReboot);
+                bool isSuccess = installINFFiles(mupInstaller, extDir, infFiles, out infReboot);
                 // The fixed 3 second pause comes before the success check, so it runs even when
                 // base fails.
                 Thread.Sleep(3000);
-                if (!isSuceess)
+                if (!isSuccess)
                 {
                     FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Base INF installation failed:" + string.Join(", ", infFiles));
                     return false;
@@ -266,8 +266,8 @@ namespace ObdaRel
             if (infFilesDict.ContainsKey("extension"))
             {
                 infFiles = infFilesDict["extension"];
-                bool isSuceess = installINFFiles(mupInstaller, extDir, infFiles, out infReboot);
-                if (!isSuceess)
+                bool isSuccess = installINFFiles(mupInstaller, extDir, infFiles, out infReboot);
+                if (!isSuccess)
                 {
                     FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Extension INF installation failed: " + string.Join(", ", infFiles));
                     return false;
@@ -283,8 +283,8 @@ namespace ObdaRel
             if (infFilesDict.ContainsKey("component"))
             {
                 infFiles = infFilesDict["component"];
-                bool isSuceess = installINFFiles(mupInstaller, extDir, infFiles, out infReboot);
-                if (!isSuceess)
+                bool isSuccess = installINFFiles(mupInstaller, extDir, infFiles, out infReboot);
+                if (!isSuccess)
                 {
                     FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Component INF installation failed: " + string.Join(", ", infFiles));
                     return false;
