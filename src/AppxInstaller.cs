@@ -31,7 +31,7 @@ namespace ObdaRel
         {
             // Logs the missing path before returning false, so the caller's generic "File not
             // present" message is tied to a specific file.
-            if (!System.IO.File.Exists(filePath))
+            if (!File.Exists(filePath))
             {
                 FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] " + filePath + " NOT FOUND.");
                 return false;
@@ -233,7 +233,7 @@ namespace ObdaRel
                     powerShellInstance.AddCommand("Add-AppxProvisionedPackage").AddParameter("Online").AddParameter("PackagePath", appxPath).AddParameter("LicensePath", licensePath);
                     powerShellInstance.Invoke();
                     FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] PowerShell Command to Install/Provision Appx-Package: Add-AppxProvisionedPackage -Online -PackagePath " + appxPath + " -LicensePath " + licensePath);
-                    if (powerShellInstance.InvocationStateInfo.State == System.Management.Automation.PSInvocationState.Completed && !powerShellInstance.HadErrors)
+                    if (powerShellInstance.InvocationStateInfo.State == PSInvocationState.Completed && !powerShellInstance.HadErrors)
                     {
                         FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Appx-Package Installed Successfully." + licensePath);
                         return (int)AppxInstallStatus.Success;
@@ -271,7 +271,7 @@ namespace ObdaRel
                     powerShellInstance.AddCommand("Add-AppxProvisionedPackage").AddParameter("Online").AddParameter("PackagePath", appxPath).AddParameter("SkipLicense");
                     powerShellInstance.Invoke();
                     FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] PowerShell Command to Install/Provision Appx-Package: Add-AppxProvisionedPackage -Online -PackagePath " + appxPath + "-SkipLicense");
-                    if (powerShellInstance.InvocationStateInfo.State == System.Management.Automation.PSInvocationState.Completed && !powerShellInstance.HadErrors)
+                    if (powerShellInstance.InvocationStateInfo.State == PSInvocationState.Completed && !powerShellInstance.HadErrors)
                     {
                         FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Appx-Package Installed Successfully." + appxPath);
                         return (int)AppxInstallStatus.Success;

@@ -63,10 +63,9 @@ namespace ObdaRel
 
         private bool IsBaseOSBuildNumberValid(long selectedBuildNumber)
         {
-            MUPDefinition mupDef = new MUPDefinition();
             MUPXMLSerializer mupXmlObj = new MUPXMLSerializer();
 
-            mupDef = mupXmlObj.MupXmlDeSerializer("mup.xml");
+            MUPDefinition mupDef = mupXmlObj.MupXmlDeSerializer("mup.xml");
 
             if (mupDef == null)
             {

@@ -275,28 +275,28 @@ namespace ObdaRel
                                         continue;
                                     }
 
-                                    if ( !device.Generic.FirstOrDefault().ToString().Equals(Globals.biosGUID, StringComparison.OrdinalIgnoreCase) )
+                                    if ( !device.Generic.FirstOrDefault().Equals(Globals.biosGUID, StringComparison.OrdinalIgnoreCase) )
                                     {
-                                        FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] " + "Ignoring INF having GUID = " + device.Generic.FirstOrDefault().ToString() + " as it is not matched");
+                                        FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] " + "Ignoring INF having GUID = " + device.Generic.FirstOrDefault() + " as it is not matched");
                                         continue;
                                     }
 
-                                    FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] " + "Selecting INF having GUID = " + device.Generic.FirstOrDefault().ToString() + " as it is matched with system");
+                                    FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] " + "Selecting INF having GUID = " + device.Generic.FirstOrDefault() + " as it is matched with system");
                                 }
 
                                 foreach (T_ContentDeviceGroupDeviceImage image in device.Image)
                                 {
-                                    if (image.type.ToString().ToLower() == "DRVR".ToString().ToLower())
+                                    if (image.type.ToLower() == "drvr")
                                     {
                                         foreach (T_ContentDeviceGroupDeviceImageFile imageFile in image.file)
                                         {
-                                            if (imageFile.Value.ToString().ToLower().Contains(".inf".ToString().ToLower()))
+                                            if (imageFile.Value.ToLower().Contains(".inf"))
                                             {
-                                                if (image.inftype.ToString().ToLower() == "base".ToString().ToLower())
+                                                if (image.inftype.ToLower() == "base")
                                                 {
                                                     baseFiles.Add(imageFile.Value);
                                                 }
-                                                else if (image.inftype.ToString().ToLower() == "extension".ToString().ToLower())
+                                                else if (image.inftype.ToLower() == "extension")
                                                 {
                                                     extensionFiles.Add(imageFile.Value);
                                                     // An extension INF without a delay ends the whole
@@ -306,15 +306,15 @@ namespace ObdaRel
                                                         FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] " + "ERROR : Staging delay for extension inf is not specified in Mup.xml. Exiting...");
                                                         Environment.Exit(1);
                                                     }
-                                                    if (image.delay.ToString() != null)
+                                                    if (image.delay != null)
                                                     {
                                                         // Stored in a static field, so when there are
                                                         // several extension images the last one parsed sets
                                                         // the delay returned by getStagingDelay.
-                                                        stagingDelay = int.Parse(image.delay.ToString());
+                                                        stagingDelay = int.Parse(image.delay);
                                                     }
                                                 }
-                                                else if (image.inftype.ToString().ToLower() == "component".ToString().ToLower())
+                                                else if (image.inftype.ToLower() == "component")
                                                 {
                                                     componentFiles.Add(imageFile.Value);
                                                 }

@@ -19,12 +19,10 @@ namespace ObdaRel
         public static int UninstallDCHUDriver([In] IntPtr hwndParent, [In] String FullInfPath, [In] UInt32 flags, ref Boolean needReboot)
         {
             int errorCode = DCHUErrorCodes.ERROR;
-            int successCode = DCHUErrorCodes.SUCCESS;
-            string type = System.String.Empty;
             if (DiUninstallDriverW(hwndParent, FullInfPath, flags, ref needReboot))
             {
                 FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] inf file " + FullInfPath + " is uninstalled successfully");
-                return 0;
+                return DCHUErrorCodes.SUCCESS;
             }
             else
             {

@@ -51,7 +51,6 @@ namespace ObdaRel
             UInt32 flags = 0x00000040;
             try
             {
-                string log = string.Empty;
                 FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Pre-Installing inf files present inside: " + infFileDir);
                 // An exception here leaves retValue at 1, so the caller sees a failure.
                 retValue = DCHUDirectDriverInstaller.InstallDCHUDriver(new IntPtr(0), infFileDir, flags, ref needReboot);
@@ -64,7 +63,7 @@ namespace ObdaRel
             }
             catch (Exception e)
             {
-                FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Pre-Install Driver failed with error:" + e?.ToString());
+                FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Pre-Install Driver failed with error:" + e.ToString());
             }
             return retValue;
         }
@@ -76,14 +75,11 @@ namespace ObdaRel
         public int Install(string installName, string infFile, out bool rebootFlag)
         {
             rebootFlag = false;
-            string log = string.Empty;
             bool needReboot = false;
             int retValue = 1;
             try
             {
-                string log1 = "Installing driver " + infFile;
                 bool isInfFilePresent = CommonUtilities.isFilePresent(infFile);
-                string s = string.Empty;
                 if (!isInfFilePresent)
                 {
                     FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Error: inf file is not present in the location. Exiting.. " + infFile);
@@ -100,7 +96,7 @@ namespace ObdaRel
             }
             catch (Exception e)
             {
-                FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Install Driver failed with error:" + e?.ToString());
+                FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Install Driver failed with error:" + e.ToString());
             }
             return retValue;
         }
@@ -158,12 +154,9 @@ namespace ObdaRel
 
         public int Uninstall(string installName, string infFile)
         {
-            string log = string.Empty;
             bool needReboot = false;
             try
             {
-                string log1 = "Uninstalling driver " + infFile;
-                string s = string.Empty;
                 bool isInfFilePresent = CommonUtilities.isFilePresent(infFile);
                 if (!isInfFilePresent)
                 {
@@ -176,7 +169,7 @@ namespace ObdaRel
             }
             catch (Exception e)
             {
-                FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Uninstallation of Driver failed with error:" + e?.ToString());
+                FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Uninstallation of Driver failed with error:" + e.ToString());
             }
             return 1;
         }
