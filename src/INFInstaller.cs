@@ -47,7 +47,7 @@ namespace ObdaRel
         {
             rebootFlag = false;
             bool needReboot = false;
-            int retValue = 1;
+            int retValue = DCHUErrorCodes.ERROR;
             UInt32 flags = 0x00000040;
             try
             {
@@ -76,14 +76,14 @@ namespace ObdaRel
         {
             rebootFlag = false;
             bool needReboot = false;
-            int retValue = 1;
+            int retValue = DCHUErrorCodes.ERROR;
             try
             {
                 bool isInfFilePresent = CommonUtilities.isFilePresent(infFile);
                 if (!isInfFilePresent)
                 {
                     FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Error: inf file is not present in the location. Exiting.. " + infFile);
-                    return 1;
+                    return DCHUErrorCodes.ERROR;
                 }
                 FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Installing inf file: " + infFile);
                 retValue = DCHUDirectDriverInstaller.InstallDCHUDriver(new IntPtr(0), infFile, 0x00000000, ref needReboot);
@@ -161,7 +161,7 @@ namespace ObdaRel
                 if (!isInfFilePresent)
                 {
                     FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Error: inf file is not present in the location. Exiting.. " + infFile);
-                    return 1;
+                    return DCHUErrorCodes.ERROR;
                 }
                 FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Uninstalling inf file: " + infFile);
                 return DCHUDirectDriverUnInstaller.UninstallDCHUDriver(new IntPtr(0), infFile, 0x00000000, ref needReboot);
@@ -171,7 +171,7 @@ namespace ObdaRel
             {
                 FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Uninstallation of Driver failed with error:" + e.ToString());
             }
-            return 1;
+            return DCHUErrorCodes.ERROR;
         }
 
         /// <summary>
